@@ -7,6 +7,9 @@ using UnityEngine;
 using System.IO;
 using TMPro;
 
+[assembly: MelonInfo(typeof(HBchaosmod.HBchaosmod), HBchaosmod.BuildInfo.Name, HBchaosmod.BuildInfo.Version, HBchaosmod.BuildInfo.Author, HBchaosmod.BuildInfo.DownloadLink)]
+[assembly: MelonGame]
+
 namespace HBchaosmod
 {
     /// <summary>

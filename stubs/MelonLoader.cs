@@ -1,0 +1,127 @@
+// Stand-in for MelonLoader, the mod loader that hosts the mod inside the game: only the members
+// that the mod and the host's part call. No registry serves the real one.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace MelonLoader
+{
+    public abstract class MelonMod
+    {
+        public virtual void OnApplicationStart()
+        {
+        }
+
+        public virtual void OnSceneWasLoaded(int buildIndex, string sceneName)
+        {
+        }
+
+        public virtual void OnUpdate()
+        {
+        }
+    }
+
+    /// <summary>
+    /// Names the mod class and its metadata; the loader reads it from the mod's assembly.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public class MelonInfoAttribute : Attribute
+    {
+        public Type SystemType { get; }
+        public string Name { get; }
+        public string Version { get; }
+        public string Author { get; }
+
+        public MelonInfoAttribute(Type type, string name, string version, string author, string downloadLink = null)
+        {
+            SystemType = type;
+            Name = name;
+            Version = version;
+            Author = author;
+        }
+    }
+
+    /// <summary>
+    /// Without names it lets the mod load in any game.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public class MelonGameAttribute : Attribute
+    {
+    }
+
+    public static class MelonUtils
+    {
+        /// <summary>
+        /// The game folder's UserData, set by the host.
+        /// </summary>
+        public static string UserDataDirectory { get; internal set; }
+    }
+
+    public static class MelonLogger
+    {
+        public static void Msg(string text)
+        {
+            Console.WriteLine("[ChaosMod] " + text);
+        }
+
+        public static void Warning(string text)
+        {
+            Console.WriteLine("[ChaosMod] [Warning] " + text);
+        }
+
+        public static void Error(string text)
+        {
+            Console.WriteLine("[ChaosMod] [Error] " + text);
+        }
+    }
+
+    public static class MelonCoroutines
+    {
+        private class Waiting
+        {
+            public IEnumerator Routine;
+            public double Until;
+            public int Frame;
+        }
+
+        private static readonly List<Waiting> waiting = new List<Waiting>();
+
+        /// <summary>
+        /// Runs the routine at once up to its first yield, as Unity's StartCoroutine does.
+        /// </summary>
+        public static void Start(IEnumerator routine)
+        {
+            try
+            {
+                if (routine.MoveNext())
+                {
+                    WaitForSeconds wait = routine.Current as WaitForSeconds;
+                    waiting.Add(new Waiting { Routine = routine, Until = Time.now + (wait == null ? 0f : wait.seconds), Frame = Time.frameCount });
+                }
+            }
+            catch (Exception e)
+            {
+                GameStandIn.Game.Log(e);
+            }
+        }
+
+        /// <summary>
+        /// Resumes each routine whose wait has passed in game time, never in the frame it yielded.
+        /// </summary>
+        internal static void ResumeDue()
+        {
+            foreach (Waiting due in waiting.Where(w => w.Frame < Time.frameCount && w.Until <= Time.now).ToList())
+            {
+                waiting.Remove(due);
+                Start(due.Routine);
+            }
+        }
+
+        internal static void Clear()
+        {
+            waiting.Clear();
+        }
+    }
+}
