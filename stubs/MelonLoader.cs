@@ -23,9 +23,7 @@ namespace MelonLoader
         }
     }
 
-    /// <summary>
-    /// Names the mod class and its metadata; the loader reads it from the mod's assembly.
-    /// </summary>
+    // Names the mod class and its metadata; the loader reads it from the mod's assembly.
     [AttributeUsage(AttributeTargets.Assembly)]
     public class MelonInfoAttribute : Attribute
     {
@@ -43,9 +41,7 @@ namespace MelonLoader
         }
     }
 
-    /// <summary>
-    /// Without names it lets the mod load in any game.
-    /// </summary>
+    // Without names it lets the mod load in any game.
     [AttributeUsage(AttributeTargets.Assembly)]
     public class MelonGameAttribute : Attribute
     {
@@ -53,28 +49,17 @@ namespace MelonLoader
 
     public static class MelonUtils
     {
-        /// <summary>
-        /// The game folder's UserData, set by the host.
-        /// </summary>
+        // The game folder's UserData, set by the host.
         public static string UserDataDirectory { get; internal set; }
     }
 
     public static class MelonLogger
     {
-        public static void Msg(string text)
-        {
-            Console.WriteLine("[ChaosMod] " + text);
-        }
+        public static void Msg(string text) => Console.WriteLine("[ChaosMod] " + text);
 
-        public static void Warning(string text)
-        {
-            Console.WriteLine("[ChaosMod] [Warning] " + text);
-        }
+        public static void Warning(string text) => Console.WriteLine("[ChaosMod] [Warning] " + text);
 
-        public static void Error(string text)
-        {
-            Console.WriteLine("[ChaosMod] [Error] " + text);
-        }
+        public static void Error(string text) => Console.WriteLine("[ChaosMod] [Error] " + text);
     }
 
     public static class MelonCoroutines
@@ -88,9 +73,7 @@ namespace MelonLoader
 
         private static readonly List<Waiting> waiting = new List<Waiting>();
 
-        /// <summary>
-        /// Runs the routine at once up to its first yield, as Unity's StartCoroutine does.
-        /// </summary>
+        // Runs the routine at once up to its first yield, as Unity's StartCoroutine does.
         public static void Start(IEnumerator routine)
         {
             try
@@ -107,9 +90,7 @@ namespace MelonLoader
             }
         }
 
-        /// <summary>
-        /// Resumes each routine whose wait has passed in game time, never in the frame it yielded.
-        /// </summary>
+        // Resumes each routine whose wait has passed in game time, never in the frame it yielded.
         internal static void ResumeDue()
         {
             foreach (Waiting due in waiting.Where(w => w.Frame < Time.frameCount && w.Until <= Time.now).ToList())
@@ -119,9 +100,6 @@ namespace MelonLoader
             }
         }
 
-        internal static void Clear()
-        {
-            waiting.Clear();
-        }
+        internal static void Clear() => waiting.Clear();
     }
 }

@@ -2,7 +2,6 @@
 // that the mod changes. Only the members that the mod and the host's part call; nothing is drawn.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -21,47 +20,28 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public static Vector3 operator +(Vector3 a, Vector3 b)
-        {
-            return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
-        }
+        public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
 
-        public static Vector3 operator -(Vector3 a, Vector3 b)
-        {
-            return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        }
+        public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
 
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
-        }
+        public override string ToString() => FormattableString.Invariant($"({x:F2}, {y:F2}, {z:F2})");
     }
 
-    /// <summary>
-    /// Holds a rotation as its Euler angles, which is all that the mod reads of one.
-    /// </summary>
+    // A rotation held as its Euler angles, which is all that the mod reads of one.
     public struct Quaternion
     {
+        public static readonly Quaternion identity;
+
         public Vector3 eulerAngles;
 
-        public static Quaternion identity
-        {
-            get { return new Quaternion(); }
-        }
-
-        public static Quaternion Euler(Vector3 euler)
-        {
-            return new Quaternion { eulerAngles = euler };
-        }
+        public static Quaternion Euler(Vector3 euler) => new Quaternion { eulerAngles = euler };
     }
 
     public class Object
     {
         public string name { get; set; }
 
-        /// <summary>
-        /// Copies a game object with its children and components into the scene.
-        /// </summary>
+        // Copies a game object with its children and components into the scene.
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             GameObject copy = GameObject.Copy(original as GameObject, null);
@@ -71,13 +51,8 @@ namespace UnityEngine
             return copy as T;
         }
 
-        /// <summary>
-        /// Active objects of the scene only.
-        /// </summary>
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            return Loaded<T>(true);
-        }
+        // Active scene objects only, where Resources.FindObjectsOfTypeAll sees all that is loaded.
+        public static T[] FindObjectsOfType<T>() where T : Object => Loaded<T>(true);
 
         internal static T[] Loaded<T>(bool activeInScene) where T : Object
         {
@@ -96,32 +71,18 @@ namespace UnityEngine
         public bool activeSelf { get; private set; } = true;
         public Transform transform { get; }
 
-        public bool activeInHierarchy
-        {
-            get { return activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
-        }
+        public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public GameObject(string name)
         {
             this.name = name;
-            transform = AddComponent<Transform>();
+            transform = (Transform)AddComponent(typeof(Transform));
             all.Add(this);
         }
 
-        public void SetActive(bool value)
-        {
-            activeSelf = value;
-        }
+        public void SetActive(bool value) => activeSelf = value;
 
-        public T GetComponent<T>()
-        {
-            return components.OfType<T>().FirstOrDefault();
-        }
-
-        public T AddComponent<T>() where T : Component
-        {
-            return (T)AddComponent(typeof(T));
-        }
+        public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
         public Component AddComponent(Type type)
         {
@@ -131,9 +92,7 @@ namespace UnityEngine
             return component;
         }
 
-        /// <summary>
-        /// Finds an active scene object by its name, or by a path of names joined with '/'.
-        /// </summary>
+        // Finds an active scene object by its name, or by a path of names joined with '/'.
         public static GameObject Find(string name)
         {
             string[] path = name.Split('/');
@@ -145,26 +104,20 @@ namespace UnityEngine
             return count == 0 || (transform != null && transform.gameObject.name == path[count - 1] && EndsWith(transform.parent, path, count - 1));
         }
 
-        /// <summary>
-        /// Finds the object at the path below the given roots, creating what is missing.
-        /// </summary>
+        // Finds the object at the path below the given roots, creating what is missing.
         internal static GameObject MakePath(string path, List<GameObject> roots, bool asset)
         {
             GameObject parent = null;
             foreach (string name in path.Split('/'))
             {
-                IEnumerable<GameObject> siblings = parent == null ? roots : parent.transform.children.Select(t => t.gameObject);
-                GameObject next = siblings.FirstOrDefault(g => g.name == name);
+                GameObject next = (parent == null ? roots : parent.transform.children.Select(t => t.gameObject)).FirstOrDefault(g => g.name == name);
                 if (next == null)
                 {
                     next = new GameObject(name) { asset = asset };
+                    next.transform.SetParent(parent?.transform);
                     if (parent == null)
                     {
                         roots.Add(next);
-                    }
-                    else
-                    {
-                        next.transform.SetParent(parent.transform);
                     }
                 }
                 parent = next;
@@ -197,15 +150,9 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
 
-        public Transform transform
-        {
-            get { return gameObject.transform; }
-        }
+        public Transform transform => gameObject.transform;
 
-        internal Component Clone()
-        {
-            return (Component)MemberwiseClone();
-        }
+        internal Component Clone() => (Component)MemberwiseClone();
     }
 
     public class MonoBehaviour : Component
@@ -215,26 +162,23 @@ namespace UnityEngine
     public class Transform : Component
     {
         internal readonly List<Transform> children = new List<Transform>();
-
         private Vector3 world;
 
         public Transform parent { get; private set; }
         public Vector3 eulerAngles { get; set; }
         public Vector3 localScale { get; set; } = new Vector3(1f, 1f, 1f);
 
-        /// <summary>
-        /// Moving an object moves its children by as much.
-        /// </summary>
+        // Moving an object moves its children by as much.
         public Vector3 position
         {
-            get { return world; }
+            get => world;
             set
             {
                 Vector3 offset = value - world;
                 world = value;
                 foreach (Transform child in children)
                 {
-                    child.position = child.position + offset;
+                    child.position += offset;
                 }
             }
         }
@@ -268,40 +212,23 @@ namespace UnityEngine
 
     public static class Time
     {
-        /// <summary>
-        /// Game time in seconds, kept as a double so that many short frames add up exactly enough.
-        /// </summary>
+        // Game time, as a double so that many short frames add up to whole seconds.
         internal static double now;
 
         public static float timeScale { get; set; }
         public static int frameCount { get; internal set; }
-
-        public static float time
-        {
-            get { return (float)now; }
-        }
+        public static float time => (float)now;
     }
 
     public static class Application
     {
-        /// <summary>
-        /// Ends the play; the process that hosts it goes on.
-        /// </summary>
-        public static void Quit()
-        {
-            GameStandIn.Game.Playing = false;
-        }
+        // Ends the play; the process that hosts it goes on.
+        public static void Quit() => GameStandIn.Game.Playing = false;
     }
 
     public static class Resources
     {
-        /// <summary>
-        /// Inactive objects and loaded assets too.
-        /// </summary>
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object
-        {
-            return Object.Loaded<T>(false);
-        }
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.Loaded<T>(false);
     }
 
     public sealed class WaitForSeconds
@@ -314,17 +241,13 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>
-    /// Real bundles are built in the Unity editor. This one reads a text file with a line for each
-    /// object: its path, then optionally the name of a component type, e.g. "Root/Child TMP_Text".
-    /// </summary>
+    // Real bundles are built in the Unity editor. This one reads a text file with a line for each
+    // object: its path, then optionally a component type's name, e.g. "Root/Child TMP_Text".
     public class AssetBundle
     {
         private readonly List<GameObject> roots = new List<GameObject>();
 
-        /// <summary>
-        /// Null for a file that is missing or empty, as Unity gives for a file that is no bundle.
-        /// </summary>
+        // Null for a file that is missing or empty, as Unity gives for a file that is no bundle.
         public static AssetBundle LoadFromFile(string path)
         {
             string[] lines = File.Exists(path) ? File.ReadAllLines(path).Where(l => l.Trim() != "").ToArray() : new string[0];
@@ -333,9 +256,8 @@ namespace UnityEngine
                 return null;
             }
             AssetBundle bundle = new AssetBundle();
-            foreach (string line in lines)
+            foreach (string[] words in lines.Select(l => l.Trim().Split(' ')))
             {
-                string[] words = line.Trim().Split(' ');
                 GameObject asset = GameObject.MakePath(words[0], bundle.roots, true);
                 if (words.Length > 1)
                 {
@@ -345,15 +267,9 @@ namespace UnityEngine
             return bundle;
         }
 
-        public T LoadAsset<T>(string name) where T : Object
-        {
-            return roots.OfType<T>().FirstOrDefault(o => o.name == name);
-        }
+        public T LoadAsset<T>(string name) where T : Object => roots.OfType<T>().FirstOrDefault(o => o.name == name);
 
-        /// <summary>
-        /// The stand-in holds no file open, and the mod only unloads with false, which keeps the
-        /// loaded objects.
-        /// </summary>
+        // The mod unloads with false, which keeps the loaded objects; the stand-in holds no file open.
         public void Unload(bool unloadAllLoadedObjects)
         {
         }

@@ -54,11 +54,10 @@ public class ModTests : IDisposable
     }
 
     /// <summary>
-    /// Without the effect loop, whose random rolls would change what an effect test reads.
+    /// Effect tests start the mod without its loop, whose random rolls would change what they read.
     /// </summary>
-    private void StartEffect(string effect)
+    private void Effect(string effect)
     {
-        Start(application: false);
         IEnumerator routine = (IEnumerator)typeof(HBchaosmod.HBchaosmod).GetMethod(effect, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(mod, null);
         MelonCoroutines.Start(routine);
     }
@@ -85,7 +84,6 @@ public class ModTests : IDisposable
     [Fact]
     public void StartCreatesTheModFolderAndWarnsWithoutChaosFiles()
     {
-        Directory.CreateDirectory(MelonUtils.UserDataDirectory);
         mod = new HBchaosmod.HBchaosmod();
 
         mod.OnApplicationStart();
@@ -138,5 +136,147 @@ public class ModTests : IDisposable
 
         Assert.Equal(hand.position + new Vector3(0f, 0.1f, 0f), Text.transform.position);
         Assert.Equal(new Vector3(20f, 270f, 0f), Text.transform.eulerAngles);
+    }
+
+    private static readonly string[] Names = { "Stretched Res player", "Nothing lol", "Faster game", "Extreme gravity", "No lights, no post FX", "Tall player", "No gravity", "To the sky!", "Clothe swap", "Player jitter", "NearSighted", "ConstantGravSwitch", "random gravity" };
+
+    [Fact]
+    public void EveryThirtySecondsARollShowsItsOutcomesName()
+    {
+        Start();
+        Play(30.05f);
+        Assert.True(mod.ischaosstarted);
+        Assert.Contains(Text.text, Names.Append(""));
+
+        // Four more rounds that all roll 2 and leave the text are a 1 in 38416 chance; a quit
+        // ends play.
+        Text.text = "pending";
+        Play(120.2f);
+        Assert.True(!Game.Playing || Names.Contains(Text.text));
+    }
+
+    [Theory]
+    [InlineData("ExtremeGrav", -9.8f, -30f)]
+    [InlineData("nograv", -9.8f, 0f)]
+    [InlineData("tothesky", -9.8f, 5f)]
+    [InlineData("randomgravity", -9.8f, 0f, 9f, -50f, -2f)]
+    [InlineData("constantgravswitch", -1f, 1f)]
+    public void GravityEffectsHoldTheirGravityForThirtySeconds(string effect, float after, params float[] during)
+    {
+        Start(application: false);
+        Effect(effect);
+        Assert.Contains(Physics.gravity.y, during);
+
+        Play(30.5f);
+        Assert.Equal(new Vector3(0f, after, 0f), Physics.gravity);
+    }
+
+    [Theory]
+    [InlineData("superspeed", 1.3f, 1f)]
+    [InlineData("tallplayer", 1f, 1.3745f)]
+    public void ScaleEffectsStretchThePlayerForThirtySeconds(string effect, float x, float y)
+    {
+        Start(application: false);
+        Transform player = GameObject.Find(Game.Player).transform;
+        Effect(effect);
+        Game.Frame(mod, 0.1f);
+        Assert.Equal(new Vector3(x, y, 1f), player.localScale);
+
+        Play(30.5f);
+        Assert.Equal(new Vector3(1f, 1f, 1f), player.localScale);
+    }
+
+    [Fact]
+    public void JitterMovesThePlayerBackAndForthAndThePopupFollowsTheHand()
+    {
+        Start(application: false);
+        Transform player = GameObject.Find(Game.Player).transform;
+        Effect("playerjitter");
+        Game.Frame(mod, 0.1f);
+        Assert.Equal(new Vector3(1f, 0f, 0f), player.position);
+        Assert.Equal(GameObject.Find(Game.LeftHand).transform.position + new Vector3(0f, 0.1f, 0f), Text.transform.position);
+
+        Play(1f);
+        Assert.Equal(new Vector3(0f, 0f, 0f), player.position);
+        Play(30f);
+        Assert.Equal(new Vector3(0f, 0f, 0f), player.position);
+    }
+
+    [Fact]
+    public void ClotheSwapWearsEachSuitInTurnAndEndsOnSuit()
+    {
+        Start(application: false);
+        Effect("constantclotheswap");
+        Func<string> worn = () => string.Join(" ", new[] { "Suit", "BlackSuit", "Standart" }.Where(suit => GameObject.Find(Game.Meshes + suit) != null));
+        Assert.Equal("Suit", worn());
+
+        Play(0.55f);
+        Assert.Equal("BlackSuit", worn());
+        Play(0.5f);
+        Assert.Equal("Standart", worn());
+        Play(30f);
+        Assert.Equal("Suit", worn());
+    }
+
+    [Fact]
+    public void BakeUnlighterTurnsOffLightmapsAndPostFxThenTurnsTheSameOnesBackOn()
+    {
+        Start(application: false);
+        LightmapData[] lightmaps = LightmapSettings.lightmaps;
+        GameObject postFx = GameObject.Find("[POST PROCESSING]");
+        Effect("bakeunlighter");
+        Assert.Empty(LightmapSettings.lightmaps);
+        Assert.False(postFx.activeSelf);
+
+        Play(30.5f);
+        Assert.Same(lightmaps, LightmapSettings.lightmaps);
+        Assert.True(postFx.activeSelf);
+    }
+
+    [Fact]
+    public void NearSightedShortensTheCamerasFarClipForThirtySeconds()
+    {
+        Start(application: false);
+        Camera camera = GameObject.Find("Main Camera").GetComponent<Camera>();
+        Effect("nearlyblind");
+        Assert.Equal(10f, camera.farClipPlane);
+
+        Play(30.5f);
+        Assert.Equal(10000f, camera.farClipPlane);
+    }
+
+    [Fact]
+    public void FasterGameTriplesTheTimeScaleForAboutTenRealSeconds()
+    {
+        Start(application: false);
+        Effect("ExtraSpeedTime");
+        for (int frame = 0; frame < 99; frame++)
+        {
+            Game.Frame(mod, 0.1f);
+        }
+        Assert.Equal(3f, Time.timeScale);
+
+        Game.Frame(mod, 0.1f);
+        Game.Frame(mod, 0.1f);
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void NoMoreEnemiesDeactivatesEveryEnemyInactiveOnesIncluded()
+    {
+        Start(application: false);
+        Effect("NoMoreEnemies");
+
+        Assert.Equal(new[] { false, false, false }, Resources.FindObjectsOfTypeAll<GameObject>().Where(g => g.name.Contains("Enemy")).Select(g => g.activeSelf));
+        Assert.NotNull(GameObject.Find("[POST PROCESSING]"));
+    }
+
+    [Fact]
+    public void GravityHandsFindsTheRightHand()
+    {
+        Start(application: false);
+        Effect("GravityHands");
+
+        Assert.Equal("hand_r", mod.playerhandr.name);
     }
 }
