@@ -80,7 +80,7 @@ namespace GameStandIn
         // The same error thrown frame after frame is logged once, until another comes.
         internal static void Log(Exception e)
         {
-            string text = e.GetType().Name + " in " + e.TargetSite?.DeclaringType?.Name + "." + e.TargetSite?.Name + ": " + e.Message;
+            string text = e.ToString();
             if (text != lastError)
             {
                 MelonLogger.Error(text);
