@@ -29,7 +29,6 @@ namespace GameStandIn
             Physics.gravity = new Vector3(0f, -9.81f, 0f);
             Time.timeScale = 1f;
             Time.now = 0;
-            Time.frameCount = 0;
             Playing = true;
             lastError = null;
         }
@@ -59,7 +58,6 @@ namespace GameStandIn
                 return;
             }
             Time.now += seconds * Time.timeScale;
-            Time.frameCount++;
             Run(mod.OnUpdate);
             MelonCoroutines.ResumeDue();
         }

@@ -55,11 +55,11 @@ namespace MelonLoader
 
     public static class MelonLogger
     {
-        public static void Msg(string text) => Console.WriteLine("[ChaosMod] " + text);
+        public static void Msg(string text) => Console.WriteLine(text);
 
-        public static void Warning(string text) => Console.WriteLine("[ChaosMod] [Warning] " + text);
+        public static void Warning(string text) => Console.WriteLine("[Warning] " + text);
 
-        public static void Error(string text) => Console.WriteLine("[ChaosMod] [Error] " + text);
+        public static void Error(string text) => Console.WriteLine("[Error] " + text);
     }
 
     public static class MelonCoroutines
@@ -68,7 +68,6 @@ namespace MelonLoader
         {
             public IEnumerator Routine;
             public double Until;
-            public int Frame;
         }
 
         private static readonly List<Waiting> waiting = new List<Waiting>();
@@ -81,7 +80,7 @@ namespace MelonLoader
                 if (routine.MoveNext())
                 {
                     WaitForSeconds wait = routine.Current as WaitForSeconds;
-                    waiting.Add(new Waiting { Routine = routine, Until = Time.now + (wait == null ? 0f : wait.seconds), Frame = Time.frameCount });
+                    waiting.Add(new Waiting { Routine = routine, Until = Time.now + (wait == null ? 0f : wait.seconds) });
                 }
             }
             catch (Exception e)
@@ -90,10 +89,11 @@ namespace MelonLoader
             }
         }
 
-        // Resumes each routine whose wait has passed in game time, never in the frame it yielded.
+        // Resumes each routine whose wait has passed in game time; one that yields meanwhile, even
+        // for no time, waits for the next frame.
         internal static void ResumeDue()
         {
-            foreach (Waiting due in waiting.Where(w => w.Frame < Time.frameCount && w.Until <= Time.now).ToList())
+            foreach (Waiting due in waiting.Where(w => w.Until <= Time.now).ToList())
             {
                 waiting.Remove(due);
                 Start(due.Routine);

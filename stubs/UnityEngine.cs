@@ -216,7 +216,6 @@ namespace UnityEngine
         internal static double now;
 
         public static float timeScale { get; set; }
-        public static int frameCount { get; internal set; }
         public static float time => (float)now;
     }
 

@@ -134,7 +134,7 @@ public class ModTests : IDisposable
         hand.eulerAngles = new Vector3(0f, 90f, 0f);
         Game.Frame(mod, 0.1f);
 
-        Assert.Equal(hand.position + new Vector3(0f, 0.1f, 0f), Text.transform.position);
+        Assert.Equal("(1.70, 1.30, 0.40)", Text.transform.position.ToString());
         Assert.Equal(new Vector3(20f, 270f, 0f), Text.transform.eulerAngles);
     }
 
@@ -194,7 +194,7 @@ public class ModTests : IDisposable
         Effect("playerjitter");
         Game.Frame(mod, 0.1f);
         Assert.Equal(new Vector3(1f, 0f, 0f), player.position);
-        Assert.Equal(GameObject.Find(Game.LeftHand).transform.position + new Vector3(0f, 0.1f, 0f), Text.transform.position);
+        Assert.Equal("(0.70, 1.30, 0.40)", Text.transform.position.ToString());
 
         Play(1f);
         Assert.Equal(new Vector3(0f, 0f, 0f), player.position);
