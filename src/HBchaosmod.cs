@@ -70,8 +70,8 @@ namespace HBchaosmod
             popups.transform.localScale = new Vector3(0.2f, 0.2f, 0.2f);
             CurrentEF = GameObject.Find("ChaosPopups(Clone)/CurrentEF").GetComponent<TMP_Text>();
             CurrentEF.text = "";
-            found = true;
-            ready = true;
+            found = playerhand != null;
+            ready = found;
             
         }
 
@@ -220,13 +220,13 @@ namespace HBchaosmod
 
         private IEnumerator constantgravswitch()
         {
-            // 15 cycles of 1 + 1 seconds last 30 seconds. It ends on -1, not -9.8, until another
-            // effect sets gravity.
+            // 15 cycles of 1 + 1 seconds last 30 seconds. The last second is back at -9.8, as after
+            // every gravity effect, so that the restore comes before the next roll.
             for (int i = 0; i < 15; i++)
             {
                 Physics.gravity = new Vector3(0f, 1f, 0f);
                 yield return new WaitForSeconds(1f);
-                Physics.gravity = new Vector3(0f, -1f, 0f);
+                Physics.gravity = new Vector3(0f, i < 14 ? -1f : -9.8f, 0f);
                 yield return new WaitForSeconds(1f);
             }
         }

@@ -120,7 +120,16 @@ public class ModTests : IDisposable
         Game.Frame(mod, 0.1f);
         Assert.False(mod.found);
 
+        // A scene such as a menu has the popup but no player yet: the mod waits for the hand.
+        output.GetStringBuilder().Clear();
         Game.LoadScene(mod);
+        GameObject player = GameObject.Find(Game.Player);
+        player.SetActive(false);
+        Game.Frame(mod, 0.1f);
+        Assert.False(mod.found);
+        Assert.DoesNotContain("[Error]", output.ToString());
+
+        player.SetActive(true);
         Text.text = "stale";
         Game.Frame(mod, 0.1f);
 
@@ -130,7 +139,7 @@ public class ModTests : IDisposable
         Assert.Equal(hand.position + new Vector3(0f, 0.1f, 0f), Text.transform.position);
         Assert.Equal(new Vector3(20f, 180f, 0f), Text.transform.eulerAngles);
 
-        GameObject.Find(Game.Player).transform.position = new Vector3(2f, 0f, 0f);
+        player.transform.position = new Vector3(2f, 0f, 0f);
         hand.eulerAngles = new Vector3(0f, 90f, 0f);
         Game.Frame(mod, 0.1f);
 
@@ -160,7 +169,7 @@ public class ModTests : IDisposable
     [InlineData("nograv", -9.8f, 0f)]
     [InlineData("tothesky", -9.8f, 5f)]
     [InlineData("randomgravity", -9.8f, 0f, 9f, -50f, -2f)]
-    [InlineData("constantgravswitch", -1f, 1f)]
+    [InlineData("constantgravswitch", -9.8f, 1f)]
     public void GravityEffectsHoldTheirGravityForThirtySeconds(string effect, float after, params float[] during)
     {
         Start(application: false);
