@@ -106,7 +106,7 @@ namespace HBchaosmod
             int chosenfate = rnd.Next(1, 15);
             if (chosenfate == 1)
             {
-                MelonCoroutines.Start(superspeed());
+                MelonCoroutines.Start(stretchedres());
                 CurrentEF.text = "Stretched Res player";
             }
             else if (chosenfate == 2)
@@ -348,7 +348,7 @@ namespace HBchaosmod
             Time.timeScale = 1f;
         }
 
-        public IEnumerator superspeed()
+        public IEnumerator stretchedres()
         {
             currenteffect = 8f;
             MelonLogger.Msg("stretched res");

@@ -181,7 +181,7 @@ public class ModTests : IDisposable
     }
 
     [Theory]
-    [InlineData("superspeed", 1.3f, 1f)]
+    [InlineData("stretchedres", 1.3f, 1f)]
     [InlineData("tallplayer", 1f, 1.3745f)]
     public void ScaleEffectsStretchThePlayerForThirtySeconds(string effect, float x, float y)
     {
