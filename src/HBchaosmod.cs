@@ -41,7 +41,7 @@ namespace HBchaosmod
             MelonCoroutines.Start(decide());
             string userDataPath = MelonUtils.UserDataDirectory + "\\ChaosMod";
             Directory.CreateDirectory(userDataPath);
-            string[] files = Directory.GetFiles(MelonUtils.UserDataDirectory + "\\ChaosMod", "*.chaos");
+            string[] files = Directory.GetFiles(userDataPath, "*.chaos");
             // SpawnPopups indexes the first .chaos file, so with none installed every scene load
             // fails there. This only warns early.
             if (files.Length == 0)
@@ -235,10 +235,10 @@ namespace HBchaosmod
         {
             // Only cameras that exist now are changed. Any created during the 30 seconds keep
             // their own clip distance.
-            foreach (Camera cam in UnityEngine.GameObject.FindObjectsOfType<Camera>())
+            foreach (Camera cam in GameObject.FindObjectsOfType<Camera>())
                 cam.farClipPlane = 10f;
             yield return new WaitForSeconds(30f);
-            foreach (Camera cam in UnityEngine.GameObject.FindObjectsOfType<Camera>())
+            foreach (Camera cam in GameObject.FindObjectsOfType<Camera>())
                 cam.farClipPlane = 10000f;
         }
 
